@@ -60,5 +60,38 @@ namespace Tests
             Assert.False(Stand.Enabled(Stand.Touchpad));
             Assert.True(Stand.Enabled(Stand.Mouse));
         }
+        [Fact]
+        public void UsageSwitchesTheCollectionThatCarriesIt()
+        {
+            Assert.True(DeviceHelper.SetDeviceEnabledByUsage("0005", "000D", false));
+            Assert.False(Stand.Enabled(Stand.Touchpad));
+            Assert.True(Stand.Enabled(Stand.Mouse));
+            Assert.False(DeviceHelper.SetDeviceEnabledByUsage("0006", "000D", false));
+
+            Assert.True(DeviceHelper.ContainsUsageID("0005", "000D", @"HID\VEN_ELAN&DEV_1201&COL02"));
+            Assert.False(DeviceHelper.ContainsUsageID("0005", "000D", @"HID\VEN_ELAN&DEV_1201&COL01"));
+        }
+
+        [Fact]
+        public void PTPDeviceIDReadsBackTheLastSavedID()
+        {
+            PTPDeviceID.DeleteSaveFile();
+            string id = PTPDeviceID.QueryPTPDeviceID();
+            Assert.Equal(@"ACPI\VEN_ELAN&DEV_1201", id);
+            PTPDeviceID.SavePTPDeviceID(id);
+            Assert.Equal(id, PTPDeviceID.ReadPTPDeviceID());
+
+            PTPDeviceID.SavePTPDeviceID(@"ACPI\VEN_SYNA&DEV_7813");
+            Assert.Equal(@"ACPI\VEN_SYNA&DEV_7813", PTPDeviceID.ReadPTPDeviceID());
+            PTPDeviceID.DeleteSaveFile();
+            Assert.Null(PTPDeviceID.ReadPTPDeviceID());
+        }
+
+        [Fact]
+        public void NoTouchpadIDWithoutTheDeviceItNames()
+        {
+            Stand.Devices(withI2C: false);
+            Assert.Null(PTPDeviceID.QueryPTPDeviceID());
+        }
     }
 }

@@ -106,17 +106,42 @@ namespace StaticTools
             return result;
         }
 
+        /// <summary>
+        /// A HID collection carries its usage in the hardware ID HID_DEVICE_UP:&lt;page&gt;_U:&lt;usage&gt;,
+        /// so the present device with that ID is switched.
+        /// </summary>
         public static bool SetDeviceEnabledByUsage(string Usage, string UsagePage, bool enable)
         {
-            bool result = false;
+            bool result = SetDeviceEnabledByHardwareID(Tools.HIDGUID, UsageHardwareID(Usage, UsagePage), enable);
 
             return result;
         }
 
+        /// <summary>
+        /// Whether the first device that has hardwardID also carries the usage.
+        /// </summary>
         public static bool ContainsUsageID(string Usage, string UsagePage, string hardwardID)
         {
             bool result = false;
+            Guid classGuid = Tools.HIDGUID;
+            try
+            {
+                using (SafeDeviceInfoSetHandle diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.AllClasses))
+                {
+                    string[] hwIDs = GetHardwareIDs(diSetHandle, GetDeviceInfoData(diSetHandle), hardwardID.ToUpperInvariant());
+                    result = hwIDs != null && hwIDs.Contains(UsageHardwareID(Usage, UsagePage), StringComparer.OrdinalIgnoreCase);
+                }
+            }
+            catch (Exception ex)
+            {
+                Tools.ShowLogForceShow("ContainsUsageID get error:" + ex.Message, "_DeviceHelper", false);
+            }
             return result;
+        }
+
+        private static string UsageHardwareID(string Usage, string UsagePage)
+        {
+            return ("HID_DEVICE_UP:" + UsagePage + "_U:" + Usage).ToUpperInvariant();
         }
 
         /// <summary>

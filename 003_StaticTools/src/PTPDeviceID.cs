@@ -126,6 +126,7 @@ namespace StaticTools
                 rootSave.InnerText = hwID;
                 xmlSaveDoc.AppendChild(rootSave);
                 xmlSaveDoc.Save(PTPDeviceIDSavePath);
+                outPTPHWID = hwID;
             }
             catch (Exception ex)
             {
