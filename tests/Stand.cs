@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
@@ -49,6 +50,17 @@ namespace Tests
         public static void Model(string name)
         {
             Registry.SetValue(@"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS", "SystemProductName", name);
+        }
+
+        /// <summary>Waits up to ten seconds for the condition.</summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
         }
 
         /// <summary>Runs a program's Main in this process.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -15,8 +16,17 @@ namespace FlipControlPTP
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            ServiceHost host = new ServiceHost(new FlipPTPServer(), new Uri(FlipPTPServerAddress));
+            host.AddServiceEndpoint(typeof(IFlipPTPServer), new BasicHttpBinding(), "");
+            host.Open();
             Application.Run(new FlipControlPTPForm());
+            host.Close();
         }
+
+        /// <summary>
+        /// Where the FlipPTPServer service answers while the program runs.
+        /// </summary>
+        public const string FlipPTPServerAddress = "http://localhost:8733/FlipPTPServer";
 
         public class FlipControlPTPForm : Form
         {
