@@ -106,7 +106,7 @@ namespace Installer
         {
             try
             {
-                String targetDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), @"WifiPower\Qualcomm");
+                String targetDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "WifiPower", "Qualcomm");
                 String parameterDir = Context.Parameters["SourceDir"];
                 parameterDir = parameterDir.Substring(0, parameterDir.Length - 1);
                 DirectoryInfo di = new DirectoryInfo(targetDir);
