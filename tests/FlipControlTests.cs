@@ -106,12 +106,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// Waits for the table in the target file and the adapter enabled again (the device file
-        /// starts with it disabled), then lays both back for the next change.
+        /// Waits for the window, the table in the target file and the adapter enabled again (the
+        /// device file starts with it disabled), then lays both back for the next change.
         /// </summary>
         private void AwaitPower(string table)
         {
-            Stand.WaitFor(() => File.Exists(target) && File.ReadAllText(target) == table && Stand.Enabled(Stand.Wifi));
+            Stand.WaitFor(() => instance.GetValue(null) != null && File.Exists(target) && File.ReadAllText(target) == table && Stand.Enabled(Stand.Wifi));
             Stand.Devices();
             File.Delete(target);
         }
