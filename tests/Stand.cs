@@ -24,7 +24,7 @@ namespace Tests
 
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "FlipControlTests");
 
-        /// <summary>Writes the device file, every device enabled, and points the stand-in at it.</summary>
+        /// <summary>Writes the device file, the Wi-Fi adapter disabled and the rest enabled, and points the stand-in at it.</summary>
         public static void Devices(bool withI2C = true)
         {
             Directory.CreateDirectory(Folder);

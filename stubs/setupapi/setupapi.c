@@ -76,11 +76,10 @@ int SetupDiEnumDeviceInfo(DeviceSet *set, uint32_t index, SP_DEVINFO_DATA *data)
 }
 
 /* Writes text as UTF-16; spaces become the NULs between the strings of a multi-string. */
-static int put_utf16(const char *text, uint16_t *out, int count)
+static void put_utf16(const char *text, uint16_t *out, int count)
 {
     for (int i = 0; i < count; i++)
         out[i] = (uint16_t)(text[i] == ' ' ? 0 : (unsigned char)text[i]);
-    return count;
 }
 
 int SetupDiGetDeviceRegistryPropertyW(DeviceSet *set, SP_DEVINFO_DATA *data, uint32_t property,
