@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using StaticTools;
 using Xunit;
 
@@ -85,6 +86,11 @@ namespace Tests
             Assert.Equal(@"ACPI\VEN_SYNA&DEV_7813", PTPDeviceID.ReadPTPDeviceID());
             PTPDeviceID.DeleteSaveFile();
             Assert.Null(PTPDeviceID.ReadPTPDeviceID());
+
+            // Another process saves after the delete.
+            File.WriteAllText(PTPDeviceID.SettingFolder + "PTPDeviceIDInfo.xml", @"<PTPHWID>ACPI\VEN_ELAN&amp;DEV_1201</PTPHWID>");
+            Assert.Equal(@"ACPI\VEN_ELAN&DEV_1201", PTPDeviceID.ReadPTPDeviceID());
+            PTPDeviceID.DeleteSaveFile();
         }
 
         [Fact]

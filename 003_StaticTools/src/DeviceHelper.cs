@@ -156,7 +156,7 @@ namespace StaticTools
             {
                 diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.Present | SetupDiGetClassDevsFlags.AllClasses);
                 DeviceInfoData[] diData = GetDeviceInfoData(diSetHandle);
-                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwardID);
+                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwardID.ToUpperInvariant());
 
                 if (deviceIndex >= 0 && deviceIndex < diData.Length)
                 {
@@ -195,10 +195,17 @@ namespace StaticTools
                 foreach (string curID in hardwardIDs)
                 {
                     bool result = false;
-                    int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, curID);
+                    int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, curID.ToUpperInvariant());
                     if (deviceIndex >= 0 && deviceIndex < diData.Length)
                     {
-                        result = EnableDevice(diSetHandle, diData[deviceIndex], enable);
+                        try
+                        {
+                            result = EnableDevice(diSetHandle, diData[deviceIndex], enable);
+                        }
+                        catch (Exception ex)
+                        {
+                            Tools.ShowLogForceShow("SetDeviceEnabledByHardwareIDs, hardwardID:" + curID + " error:" + ex.Message, "_DeviceHelper", false);
+                        }
                     }
                     Tools.ShowLog("SetDeviceEnabledByHardwareIDs, hardwardID:" + curID +" enable:"+enable+", result:" + result, "_DeviceHelper", false);
                 }
@@ -468,7 +475,15 @@ namespace StaticTools
             string[] result = null;
             Byte[] buffer = new Byte[buffsize];
 
-            if(NativeMethods.SetupDiGetDeviceRegistryProperty(handle.DangerousGetHandle(), ref diData[index], (UInt32)SetupDiGetDeviceRegistryPropertyEnum.SPDRP_HARDWAREID,  ref Datatype, buffer, buffsize, ref reqSize))
+            bool read = NativeMethods.SetupDiGetDeviceRegistryProperty(handle.DangerousGetHandle(), ref diData[index], (UInt32)SetupDiGetDeviceRegistryPropertyEnum.SPDRP_HARDWAREID,  ref Datatype, buffer, buffsize, ref reqSize);
+            // Error 122 is ERROR_INSUFFICIENT_BUFFER: a longer ID list is read again at the size asked for.
+            if (!read && Marshal.GetLastWin32Error() == 122)
+            {
+                buffsize = reqSize;
+                buffer = new Byte[buffsize];
+                read = NativeMethods.SetupDiGetDeviceRegistryProperty(handle.DangerousGetHandle(), ref diData[index], (UInt32)SetupDiGetDeviceRegistryPropertyEnum.SPDRP_HARDWAREID,  ref Datatype, buffer, buffsize, ref reqSize);
+            }
+            if(read)
             {
                 string hwids = Encoding.Unicode.GetString(buffer, 0, reqSize);
                 result = hwids.Split(new char[]{'\0'});

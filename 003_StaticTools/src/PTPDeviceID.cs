@@ -143,6 +143,7 @@ namespace StaticTools
             try
             {
                 File.Delete(PTPDeviceIDSavePath);
+                outPTPHWID = null;
             }
             catch (Exception ex)
             {
