@@ -46,12 +46,11 @@ namespace Installer
                 foreach (string file in files)
                 {
                     FileInfo fi = new FileInfo(file);
-                    string Src = file;
                     string Dst = dst + "\\" + fi.Name;
                     // The copy goes through FileCopy.exe beside this assembly rather than
                     // File.Copy, and each copy is awaited so the files are in place before
                     // Installer.exe runs.
-                    Process p = RunProcess(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\FileCopy.exe", "\"" + Src + "\" \"" + Dst + "\"");
+                    Process p = RunProcess(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\FileCopy.exe", "\"" + file + "\" \"" + Dst + "\"");
                     // RunProcess returns null or an unstarted process if the start fails; the
                     // resulting exception leaves the remaining files uncopied.
                     p.WaitForExit();
@@ -62,9 +61,8 @@ namespace Installer
                 foreach (string file in files)
                 {
                     FileInfo fi = new FileInfo(file);
-                    string Src = file;
                     string Dst = dst + "\\" + fi.Name;
-                    Process p = RunProcess(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\FileCopy.exe", "\"" + Src + "\" \"" + Dst + "\"");
+                    Process p = RunProcess(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\FileCopy.exe", "\"" + file + "\" \"" + Dst + "\"");
                     p.WaitForExit();
                 }
 
@@ -123,8 +121,8 @@ namespace Installer
                     if (!files[i].EndsWith("_ctl.bin"))
                     {
                         FileInfo fi = new FileInfo(files[i]);//get file name exclude path
-                        String file = Path.Combine(parameterDir, fi.Name.ToString());
-                        File.Copy(file, Path.Combine(targetDir, fi.Name.ToString()), true);
+                        String file = Path.Combine(parameterDir, fi.Name);
+                        File.Copy(file, Path.Combine(targetDir, fi.Name), true);
                     }
                 }
             }
@@ -133,9 +131,9 @@ namespace Installer
         /// <summary>
         /// Run Process, and Hide the Process
         /// </summary>
-        /// <param name="fileNmae">ExeName</param>
-        /// <param name="obj">Process parameters</param>
-        static public Process RunProcess(string fileNmae, string obj)
+        /// <param name="fileName">ExeName</param>
+        /// <param name="arguments">Process parameters</param>
+        static public Process RunProcess(string fileName, string arguments)
         {
             // Returns null if the process object cannot even be created, and callers then throw on
             // WaitForExit.
@@ -143,8 +141,8 @@ namespace Installer
             try
             {
                 p = new Process();
-                p.StartInfo.FileName = fileNmae;
-                p.StartInfo.Arguments = obj;
+                p.StartInfo.FileName = fileName;
+                p.StartInfo.Arguments = arguments;
                 p.StartInfo.UseShellExecute = false;        // 关闭Shell的使用 
                 p.StartInfo.CreateNoWindow = true;          // 不显示程序窗口
                 p.Start();
@@ -209,8 +207,8 @@ namespace Installer
                 {
                     // Deletes every file in this assembly's own folder, including FileCopy.exe and
                     // Installer.exe, which is why this comes after the helper has exited.
-                    DirectoryInfo direction = new DirectoryInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
-                    FileInfo[] files = direction.GetFiles();
+                    DirectoryInfo directory = new DirectoryInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
+                    FileInfo[] files = directory.GetFiles();
                     if (files != null)
                     {
                         foreach (FileInfo fi in files)
