@@ -112,9 +112,7 @@ namespace StaticTools
         /// </summary>
         public static bool SetDeviceEnabledByUsage(string Usage, string UsagePage, bool enable)
         {
-            bool result = SetDeviceEnabledByHardwareID(Tools.HIDGUID, UsageHardwareID(Usage, UsagePage), enable);
-
-            return result;
+            return SetDeviceEnabledByHardwareID(Tools.HIDGUID, UsageHardwareID(Usage, UsagePage), enable);
         }
 
         /// <summary>
@@ -488,10 +486,6 @@ namespace StaticTools
                 string hwids = Encoding.Unicode.GetString(buffer, 0, reqSize);
                 result = hwids.Split(new char[]{'\0'});
             }
-            else
-            {
-                int err = Marshal.GetLastWin32Error();
-            }
 
             return result;
         }
@@ -568,8 +562,8 @@ namespace StaticTools
             {
                 int lastErr = Marshal.GetLastWin32Error();
                 // SetupAPI errors are HRESULT-style values with the high bit set, so they appear
-                // negative as Int32. For example, 0xE0000211 equals -536870351.
-                if (lastErr == (-536870351))//0xE0000211
+                // negative as Int32. For example, 0xE0000231 equals -536870351.
+                if (lastErr == (int)SetupApiError.NotDisableable)
                 {
                     Tools.ShowLogForceShow("EnableDevice error, Device can't be disabled (programmatically or in Device Manager).", "_DeviceHelper", false);
                 }
