@@ -95,10 +95,10 @@ namespace StaticTools
 
                         // The file holds a single root element, PTPHWID, with the ID as its text,
                         // in the layout written by SavePTPDeviceID.
-                        XmlNode hwidIndexNode = configDoc.SelectSingleNode("/PTPHWID");
-                        if (hwidIndexNode != null)
+                        XmlNode hwidNode = configDoc.SelectSingleNode("/PTPHWID");
+                        if (hwidNode != null)
                         {
-                            result = hwidIndexNode.InnerText;
+                            result = hwidNode.InnerText;
                             outPTPHWID = result;
                         }
                     }
