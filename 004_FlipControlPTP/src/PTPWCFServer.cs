@@ -36,14 +36,12 @@ namespace FlipControlPTP
         /// </summary>
         public bool SetPTPStatus(string hardwareID, bool enable)
         {
-            bool ret = StaticTools.DeviceHelper.SetDeviceEnabledByHardwareID(StaticTools.Tools.HIDGUID, hardwareID, enable);
-            return ret;
+            return StaticTools.DeviceHelper.SetDeviceEnabledByHardwareID(StaticTools.Tools.HIDGUID, hardwareID, enable);
         }
 
         public bool SetPTPStatusByUSage(string Usage, string UsagePage, bool enable)
         {
-            bool ret = StaticTools.DeviceHelper.SetDeviceEnabledByUsage(Usage, UsagePage, enable);
-            return ret;
+            return StaticTools.DeviceHelper.SetDeviceEnabledByUsage(Usage, UsagePage, enable);
         }
     }
 }

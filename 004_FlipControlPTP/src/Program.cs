@@ -235,9 +235,7 @@ namespace FlipControlPTP
             /// </summary>
             private string GetCONVERTIBLESLATEMODEStatus()
             {
-                bool metricResult = (GetSystemMetrics(SM_CONVERTIBLESLATEMODE) == 0);
-
-                if (metricResult == true)
+                if (GetSystemMetrics(SM_CONVERTIBLESLATEMODE) == 0)
                 {
                     //Slate Mode
                     return "SlateMode";
