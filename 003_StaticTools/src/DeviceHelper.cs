@@ -116,9 +116,9 @@ namespace StaticTools
         }
 
         /// <summary>
-        /// Whether the first device that has hardwardID also carries the usage.
+        /// Whether the first device that has hardwareID also carries the usage.
         /// </summary>
-        public static bool ContainsUsageID(string Usage, string UsagePage, string hardwardID)
+        public static bool ContainsUsageID(string Usage, string UsagePage, string hardwareID)
         {
             bool result = false;
             Guid classGuid = Tools.HIDGUID;
@@ -126,7 +126,7 @@ namespace StaticTools
             {
                 using (SafeDeviceInfoSetHandle diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.AllClasses))
                 {
-                    string[] hwIDs = GetHardwareIDs(diSetHandle, GetDeviceInfoData(diSetHandle), hardwardID.ToUpperInvariant());
+                    string[] hwIDs = GetHardwareIDs(diSetHandle, GetDeviceInfoData(diSetHandle), hardwareID.ToUpperInvariant());
                     result = hwIDs != null && hwIDs.Contains(UsageHardwareID(Usage, UsagePage), StringComparer.OrdinalIgnoreCase);
                 }
             }
@@ -146,7 +146,7 @@ namespace StaticTools
         /// Enables or disables the first present device that has a matching hardware ID. Errors are
         /// logged and reported as false, not thrown.
         /// </summary>
-        public static bool SetDeviceEnabledByHardwareID(Guid classGuid, string hardwardID, bool enable)
+        public static bool SetDeviceEnabledByHardwareID(Guid classGuid, string hardwareID, bool enable)
         {
             bool result = false;
             SafeDeviceInfoSetHandle diSetHandle = null;
@@ -154,7 +154,7 @@ namespace StaticTools
             {
                 diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.Present | SetupDiGetClassDevsFlags.AllClasses);
                 DeviceInfoData[] diData = GetDeviceInfoData(diSetHandle);
-                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwardID.ToUpperInvariant());
+                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwareID.ToUpperInvariant());
 
                 if (deviceIndex >= 0 && deviceIndex < diData.Length)
                 {
@@ -182,7 +182,7 @@ namespace StaticTools
         /// Each ID is matched against one snapshot of the device set. A missing or failing ID is
         /// logged and the loop moves on to the next one.
         /// </summary>
-        public static void SetDeviceEnabledByHardwareIDs(Guid classGuid, string[] hardwardIDs, bool enable)
+        public static void SetDeviceEnabledByHardwareIDs(Guid classGuid, string[] hardwareIDs, bool enable)
         {
             SafeDeviceInfoSetHandle diSetHandle = null;
             try
@@ -190,7 +190,7 @@ namespace StaticTools
                 diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.Present | SetupDiGetClassDevsFlags.AllClasses);
                 DeviceInfoData[] diData = GetDeviceInfoData(diSetHandle);
 
-                foreach (string curID in hardwardIDs)
+                foreach (string curID in hardwareIDs)
                 {
                     bool result = false;
                     int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, curID.ToUpperInvariant());
@@ -230,7 +230,7 @@ namespace StaticTools
         /// example, HID\VEN_ABC&amp;DEV_1234&amp;COL01 becomes HID\VEN_ABC&amp;DEV_1234 once the
         /// last '&amp;' segment is cut, and then ACPI\VEN_ABC&amp;DEV_1234.
         /// </summary>
-        public static string GetPTPI2CHWID(Guid classGuid, string[] hardwardIDs)
+        public static string GetPTPI2CHWID(Guid classGuid, string[] hardwareIDs)
         {
             string result = null;
             SafeDeviceInfoSetHandle diSetHandle = null;
@@ -242,7 +242,7 @@ namespace StaticTools
                 // The loop does not stop at the first hit, so when several patterns match, the
                 // result comes from the last matching pattern in the list. Null is returned when
                 // none match.
-                foreach (string curID in hardwardIDs)
+                foreach (string curID in hardwareIDs)
                 {
                     string[] hwIDs = GetHardwareIDs(diSetHandle, diData, curID);
                     if (null != hwIDs && hwIDs.Length > 0)
@@ -283,18 +283,18 @@ namespace StaticTools
         /// Returns every hardware ID of the first device that matches the pattern, or null when
         /// none does.
         /// </summary>
-        private static string[] GetHardwareIDs(SafeDeviceInfoSetHandle diSetHandle, DeviceInfoData[] diData, string hardwardID)
+        private static string[] GetHardwareIDs(SafeDeviceInfoSetHandle diSetHandle, DeviceInfoData[] diData, string hardwareID)
         {
             string[] result = null;
             try
             {
                 // A trailing '*' turns the pattern into a prefix match. Device IDs are upper-cased
                 // before comparing, so the pattern itself must already be upper case to match.
-                bool containsStart = hardwardID.Contains('*');
+                bool containsStart = hardwareID.Contains('*');
 
                 if (containsStart == true)
                 {
-                    hardwardID = hardwardID.TrimEnd('*');
+                    hardwareID = hardwareID.TrimEnd('*');
                 }
 
                 for (int index = 0; index < diData.Length; index++)
@@ -306,7 +306,7 @@ namespace StaticTools
                         {
                             if (containsStart == false)
                             {
-                                if (hwID.ToUpperInvariant() == hardwardID)
+                                if (hwID.ToUpperInvariant() == hardwareID)
                                 {
                                     result = hwIDs;
                                     break;
@@ -314,7 +314,7 @@ namespace StaticTools
                             }
                             else
                             {
-                                if (hwID.ToUpperInvariant().StartsWith(hardwardID))
+                                if (hwID.ToUpperInvariant().StartsWith(hardwareID))
                                 {
                                     result = hwIDs;
                                     break;
@@ -338,16 +338,16 @@ namespace StaticTools
         /// Same matching rules as GetHardwareIDs, but returns the position in diData of the first
         /// matching device, or -1.
         /// </summary>
-        private static int GetHardwareIDIndex(SafeDeviceInfoSetHandle diSetHandle, DeviceInfoData[] diData, string hardwardID)
+        private static int GetHardwareIDIndex(SafeDeviceInfoSetHandle diSetHandle, DeviceInfoData[] diData, string hardwareID)
         {
             int result = -1;
             try
             {
-                bool containsStart = hardwardID.Contains('*');
+                bool containsStart = hardwareID.Contains('*');
 
                 if (containsStart == true)
                 {
-                    hardwardID = hardwardID.TrimEnd('*');
+                    hardwareID = hardwareID.TrimEnd('*');
                 }
 
                 for (int index = 0; index < diData.Length; index++)
@@ -359,7 +359,7 @@ namespace StaticTools
                         {
                             if (containsStart == false)
                             {
-                                if (hwID.ToUpperInvariant() == hardwardID)
+                                if (hwID.ToUpperInvariant() == hardwareID)
                                 {
                                     result = index;
                                     break;
@@ -367,7 +367,7 @@ namespace StaticTools
                             }
                             else
                             {
-                                if (hwID.ToUpperInvariant().StartsWith(hardwardID))
+                                if (hwID.ToUpperInvariant().StartsWith(hardwareID))
                                 {
                                     result = index;
                                     break;
@@ -393,20 +393,20 @@ namespace StaticTools
         /// Unlike the enable methods, this omits the Present flag, so devices that are installed
         /// but not attached also count.
         /// </summary>
-        public static bool ContainsHardwareID(Guid classGuid, string hardwardID)
+        public static bool ContainsHardwareID(Guid classGuid, string hardwareID)
         {
             bool result = false;
             SafeDeviceInfoSetHandle diSetHandle = null;
 
             // The pattern is upper-cased here because GetHardwareIDIndex compares it against
             // upper-cased device IDs.
-            hardwardID = hardwardID.ToUpperInvariant();
+            hardwareID = hardwareID.ToUpperInvariant();
 
             try
             {
                 diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.AllClasses);
                 DeviceInfoData[] diData = GetDeviceInfoData(diSetHandle);
-                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwardID);
+                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwareID);
 
                 if (deviceIndex >= 0 && deviceIndex < diData.Length)
                 {
