@@ -290,9 +290,9 @@ namespace StaticTools
             {
                 // A trailing '*' turns the pattern into a prefix match. Device IDs are upper-cased
                 // before comparing, so the pattern itself must already be upper case to match.
-                bool containsStart = hardwareID.Contains('*');
+                bool containsStar = hardwareID.Contains('*');
 
-                if (containsStart == true)
+                if (containsStar == true)
                 {
                     hardwareID = hardwareID.TrimEnd('*');
                 }
@@ -304,7 +304,7 @@ namespace StaticTools
                     {
                         foreach (string hwID in hwIDs)
                         {
-                            if (containsStart == false)
+                            if (containsStar == false)
                             {
                                 if (hwID.ToUpperInvariant() == hardwareID)
                                 {
@@ -343,9 +343,9 @@ namespace StaticTools
             int result = -1;
             try
             {
-                bool containsStart = hardwareID.Contains('*');
+                bool containsStar = hardwareID.Contains('*');
 
-                if (containsStart == true)
+                if (containsStar == true)
                 {
                     hardwareID = hardwareID.TrimEnd('*');
                 }
@@ -357,7 +357,7 @@ namespace StaticTools
                     {
                         foreach (string hwID in hwIDs)
                         {
-                            if (containsStart == false)
+                            if (containsStar == false)
                             {
                                 if (hwID.ToUpperInvariant() == hardwareID)
                                 {
