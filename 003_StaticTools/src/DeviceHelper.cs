@@ -126,7 +126,7 @@ namespace StaticTools
             {
                 using (SafeDeviceInfoSetHandle diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.AllClasses))
                 {
-                    string[] hwIDs = GetHardwareIDs(diSetHandle, GetDeviceInfoData(diSetHandle), hardwareID.ToUpperInvariant());
+                    string[] hwIDs = GetHardwareIDs(diSetHandle, GetDeviceInfoData(diSetHandle), hardwareID);
                     result = hwIDs != null && hwIDs.Contains(UsageHardwareID(Usage, UsagePage), StringComparer.OrdinalIgnoreCase);
                 }
             }
@@ -154,7 +154,7 @@ namespace StaticTools
             {
                 diSetHandle = NativeMethods.SetupDiGetClassDevs(ref classGuid, null, IntPtr.Zero, SetupDiGetClassDevsFlags.Present | SetupDiGetClassDevsFlags.AllClasses);
                 DeviceInfoData[] diData = GetDeviceInfoData(diSetHandle);
-                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwareID.ToUpperInvariant());
+                int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, hardwareID);
 
                 if (deviceIndex >= 0 && deviceIndex < diData.Length)
                 {
@@ -193,7 +193,7 @@ namespace StaticTools
                 foreach (string curID in hardwareIDs)
                 {
                     bool result = false;
-                    int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, curID.ToUpperInvariant());
+                    int deviceIndex = GetHardwareIDIndex(diSetHandle, diData, curID);
                     if (deviceIndex >= 0 && deviceIndex < diData.Length)
                     {
                         try
@@ -288,8 +288,9 @@ namespace StaticTools
             string[] result = null;
             try
             {
-                // A trailing '*' turns the pattern into a prefix match. Device IDs are upper-cased
-                // before comparing, so the pattern itself must already be upper case to match.
+                // A trailing '*' turns the pattern into a prefix match. The pattern and the device
+                // IDs are both upper-cased before comparing.
+                hardwareID = hardwareID.ToUpperInvariant();
                 bool containsStar = hardwareID.Contains('*');
 
                 if (containsStar == true)
@@ -343,6 +344,7 @@ namespace StaticTools
             int result = -1;
             try
             {
+                hardwareID = hardwareID.ToUpperInvariant();
                 bool containsStar = hardwareID.Contains('*');
 
                 if (containsStar == true)
